@@ -24,7 +24,7 @@ namespace PlcCommunicationLibrary.Domain
         {
             // A constructor never returns null, so these throw branches never run.
             HotReload = new HotReloadService(this) ?? throw new ServiceCreateException("HotReload");
-            PLCfiles = new FileService(this) ?? throw new ServiceCreateException("FilesSerivce");
+            PLCfiles = new Public.ServiceFiles.FileService(this) ?? throw new ServiceCreateException("FilesSerivce");
             SymbolsIO = new SymbolsService(this) ?? throw new ServiceCreateException("SymbolIO");
             Debug = new DebugService(this) ?? throw new ServiceCreateException("Debug");
         }

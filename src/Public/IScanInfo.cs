@@ -1,4 +1,3 @@
-using PlcCommunicationLibrary.Domain.Scan;
 using System.Text.Json.Serialization;
 
 namespace PlcCommunicationLibrary.Public

@@ -1,5 +1,4 @@
 using PlcCommunicationLibrary.Domain;
-using PlcCommunicationLibrary.Domain.Scan;
 using System.Collections.Generic;
 using System.Text.Json.Serialization;
 

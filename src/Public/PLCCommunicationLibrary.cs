@@ -1,8 +1,6 @@
 using PlcCommunicationLibrary.Properties;
 using PlcCommunicationLibrary.Domain;
 using PlcCommunicationLibrary.Domain.DebugSvc;
-using PlcCommunicationLibrary.Domain.ServiceFiles;
-using PlcCommunicationLibrary.Domain.ServiceHotReload;
 using PlcCommunicationLibrary.Domain.ServiceSymbols;
 using PlcCommunicationLibrary.Public.Exceptions;
 using System.Net;

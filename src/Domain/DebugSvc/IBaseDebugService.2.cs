@@ -2,7 +2,6 @@ using PlcCommunicationLibrary.Public.ServiceDebug;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Threading;
-using PlcDebugger.DevDebugger;
 
 
 namespace PlcCommunicationLibrary.Domain.DebugSvc

@@ -1,11 +1,8 @@
-using PlcCommunicationLibrary.Home;
 using PlcCommunicationLibrary.Public.ServiceHotReload;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using PlcCommunicationLibrary.Domain.Home;
 using System.Text.Json;
-using PlcCommunicationLibrary.Utils;
 
 namespace PlcCommunicationLibrary.Domain.HotReload
 {

@@ -73,7 +73,7 @@ internal sealed partial class BaseSymbolRoot
                         // Anything not in the input area is packed into the area-1 list.
                         if (x.AreaID == (byte)SymbolArea.AreaInput)
                         {
-                            lengthForRead0 += varId.Length + varpos.Length + x.TypeLength;
+                            lengthForRead0 += varId.Length + varpos.Length + (int)x.TypeLength;
                             // Breaking before currentVarPosition is advanced leaves this variable
                             // for the next request.
                             if (lengthForRead0 > ReadBufferSize) break;
@@ -81,7 +81,7 @@ internal sealed partial class BaseSymbolRoot
                         }
                         else
                         {
-                            lengthForRead1 += varId.Length + varpos.Length + x.TypeLength;
+                            lengthForRead1 += varId.Length + varpos.Length + (int)x.TypeLength;
                             if (lengthForRead1 > ReadBufferSize) break;
                             blobIdAndPosArrayArea1.AddRange(varId.Concat(varpos));
                         }

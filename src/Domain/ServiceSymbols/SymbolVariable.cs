@@ -330,7 +330,7 @@ namespace PlcCommunicationLibrary.Domain.ServiceSymbols
         {
             // Values are shown only for kinds that carry data. Unspecified and error kinds are
             // hidden.
-            get => Kind != TypeKind.TYPE_NOT_SPECIFIED && Kind != TypeKind.TYPE_ERROR;
+            get => Kind != TypeKind.OPAQUE && Kind != TypeKind.TYPE_ERROR;
         }
         /// <summary>
         /// NFields comes from the constructor, so it decides whether GetChildren asks the remote
@@ -416,7 +416,7 @@ namespace PlcCommunicationLibrary.Domain.ServiceSymbols
 
             // Variables of unspecified kind show a placeholder instead of throwing. The offset is
             // not advanced in that case.
-            if (Kind == TypeKind.TYPE_NOT_SPECIFIED) return "????";
+            if (Kind == TypeKind.OPAQUE) return "????";
 
             // This check guarantees only that one byte is available. For wider types, BitConverter
             // throws if the remaining bytes are fewer than TypeLength.
@@ -494,7 +494,7 @@ namespace PlcCommunicationLibrary.Domain.ServiceSymbols
             // Produces exactly TypeLength bytes in the machine's byte order, or throws. Parse
             // relies on these exception types: OverflowException becomes a range error, and
             // anything else becomes a type error.
-            if (Kind == TypeKind.TYPE_NOT_SPECIFIED) throw new InvalidCastException();
+            if (Kind == TypeKind.OPAQUE) throw new InvalidCastException();
 
             if (Kind == TypeKind.BOOL)
             {

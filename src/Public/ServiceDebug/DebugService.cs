@@ -1,6 +1,5 @@
 using PlcCommunicationLibrary.Domain;
 using PlcCommunicationLibrary.Domain.DebugSvc;
-using PlcCommunicationLibrary.Domain.ServiceDebug;
 using PlcCommunicationLibrary.Public.Exceptions;
 using System.Collections.Generic;
 using System.Threading.Tasks;

@@ -1,9 +1,7 @@
 using PlcCommunicationLibrary.Public;
-using PlcCommunicationLibrary.Utils;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
-using PlcDebugger.DevDebugger.BinaryHelpers.V1;
 
 namespace PlcCommunicationLibrary.Public.ServiceDebug
 {

@@ -1,5 +1,4 @@
 using PlcCommunicationLibrary.Domain;
-using PlcCommunicationLibrary.Domain.ServiceFiles;
 using PlcCommunicationLibrary.Public.Exceptions;
 using System;
 using System.Collections.Generic;

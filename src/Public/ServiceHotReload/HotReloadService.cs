@@ -1,5 +1,4 @@
 using PlcCommunicationLibrary.Domain;
-using PlcCommunicationLibrary.Domain.ServiceHotReload;
 using PlcCommunicationLibrary.Public.Exceptions;
 using System;
 using System.Threading.Tasks;
@@ -22,18 +21,18 @@ internal sealed class HotReloadService(PlcCommunicationSession _session) : IHotR
     /// The raw int result is cast to HotReloadResult. A code with no enum member keeps its numeric
     /// value and is not rejected.
     /// </summary>
-    public async Task<HotReloadResult> ColdStart(TimeSpan sessionTimeout, CancellationToken cancel) => (HotReloadResult)await (Session?.BasePLCCommunicationSession?.BaseHotReload?.DoExecuteCommand((int)HotReloadCommand.COLD_START, sessionTimeout, cancel)
+    public async Task<HotReloadResult> ColdStart(TimeSpan sessionTimeout, CancellationToken cancel) => (HotReloadResult)await (Session?.BasePLCCommunicationSession?.BaseHotReload?.DoExecuteCommand((int)HotReloadCommand.ColdStart, sessionTimeout, cancel)
             ?? throw new WrongSessionException());
 
-    public async Task<HotReloadResult> ColdStop(TimeSpan sessionTimeout, CancellationToken cancel) => (HotReloadResult)await (Session?.BasePLCCommunicationSession?.BaseHotReload?.DoExecuteCommand((int)HotReloadCommand.COLD_STOP, sessionTimeout, cancel)
+    public async Task<HotReloadResult> ColdStop(TimeSpan sessionTimeout, CancellationToken cancel) => (HotReloadResult)await (Session?.BasePLCCommunicationSession?.BaseHotReload?.DoExecuteCommand((int)HotReloadCommand.ColdStop, sessionTimeout, cancel)
             ?? throw new WrongSessionException());
 
-    public async Task<HotReloadResult> HotPause(TimeSpan sessionTimeout, CancellationToken cancel) => (HotReloadResult)await (Session?.BasePLCCommunicationSession?.BaseHotReload?.DoExecuteCommand((int)HotReloadCommand.HOT_PAUSE, sessionTimeout, cancel)
+    public async Task<HotReloadResult> HotPause(TimeSpan sessionTimeout, CancellationToken cancel) => (HotReloadResult)await (Session?.BasePLCCommunicationSession?.BaseHotReload?.DoExecuteCommand((int)HotReloadCommand.HotPause, sessionTimeout, cancel)
             ?? throw new WrongSessionException());
 
-    public async Task<HotReloadResult> HotResume(TimeSpan sessionTimeout, CancellationToken cancel) => (HotReloadResult)await (Session?.BasePLCCommunicationSession?.BaseHotReload?.DoExecuteCommand((int)HotReloadCommand.HOT_RESUME, sessionTimeout, cancel)
+    public async Task<HotReloadResult> HotResume(TimeSpan sessionTimeout, CancellationToken cancel) => (HotReloadResult)await (Session?.BasePLCCommunicationSession?.BaseHotReload?.DoExecuteCommand((int)HotReloadCommand.HotResume, sessionTimeout, cancel)
             ?? throw new WrongSessionException());
 
-    public async Task<HotReloadResult> UnloadUserProgramm(TimeSpan sessionTimeout, CancellationToken cancel) => (HotReloadResult)await(Session?.BasePLCCommunicationSession?.BaseHotReload?.DoExecuteCommand((int)HotReloadCommand.UNLOAD_USER_PROGRAMM, sessionTimeout, cancel)
+    public async Task<HotReloadResult> UnloadUserProgramm(TimeSpan sessionTimeout, CancellationToken cancel) => (HotReloadResult)await(Session?.BasePLCCommunicationSession?.BaseHotReload?.DoExecuteCommand((int)HotReloadCommand.UnLoadUserProgramm, sessionTimeout, cancel)
             ?? throw new WrongSessionException());
 }
