@@ -23,6 +23,10 @@ public sealed class PLCCommunicationLibrary : IPLCCommunicationLibrary
     /// </summary>
     readonly Encoding encoding = Encoding.ASCII;
     /// <summary>
+    /// Адрес, на который отправляется запрос сканирования (широковещательный по умолчанию)
+    /// </summary>
+    public string ScanAddress { get; init; } = "255.255.255.255";
+    /// <summary>
     /// true – контроллер в режиме "Работа"
     /// </summary>
     /// <param name="session"> может быть получена с помощью метода <see cref="Login"/></param>
@@ -115,7 +119,7 @@ public sealed class PLCCommunicationLibrary : IPLCCommunicationLibrary
         // bound.
         var udpClient = new UdpClient { EnableBroadcast = true };
         var eventBytes = encoding.GetBytes("areanybodyhearme");
-        await udpClient.SendAsync(eventBytes, eventBytes.Length, "255.255.255.255", scanport);
+        await udpClient.SendAsync(eventBytes, eventBytes.Length, ScanAddress, scanport);
 
         // Replies come back on scanport, the same port the probe was sent to.
         var TheUdpServer = new UdpClient { EnableBroadcast = true };
