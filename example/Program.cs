@@ -3,6 +3,7 @@
 using System.Net;
 using System.Text;
 using PlcCommunicationLibrary.Public;
+using PlcCommunicationLibrary.Public.ServiceSymbols;
 
 int port = args.Length > 0 ? int.Parse(args[0]) : 8383;
 var timeout = TimeSpan.FromSeconds(5);
@@ -29,6 +30,10 @@ Console.WriteLine($"Option cycletime: {await library.GetApplicationOption(sessio
 await session.PLCfiles.UploadFromData([new UploadData { Filename = "example.txt", Data = Encoding.UTF8.GetBytes("Hello, PLC") }], new Progress<int>(), default);
 var file = await session.PLCfiles.DownloadFile("example.txt", new Progress<int>(), default);
 Console.WriteLine($"File example.txt: {Encoding.UTF8.GetString(file)}");
+
+var variable = (await session.SymbolsIO.GetVariables()).First(x => x.Area == AreaKind.UserArea && !x.HasFields);
+var read = (await session.SymbolsIO.ReadValues([variable])).Single();
+Console.WriteLine($"Variable {variable.Name} ({variable.TypeName}): {read}");
 
 await library.Logout(session, default);
 Console.WriteLine("Logout: done");

@@ -70,9 +70,9 @@ internal sealed partial class BaseSymbolRoot
                 var askCountInsideArgs = string.Format("askCount[{0}]", AreaID);
                 WriteArgs[JsonHttpContentMaker.RootName.args.ToString()][argNameNormalizer] =
                     System.Text.Encoding.UTF8.GetString(Buffer, 0, written);
-                // The count is the total number of values given, not just those of this area.
+                // The count is the number of Id/Position pairs in this area's buffer.
                 WriteArgs[JsonHttpContentMaker.RootName.args.ToString()][askCountInsideArgs] =
-              newValues.Count();
+              newValues.Count(x => (x.Variable as SymbolVariable)?.AreaID == AreaID);
             }
         }
         // The session is checked only after the arguments are built, so a null-Variable error can
@@ -104,11 +104,10 @@ internal sealed partial class BaseSymbolRoot
         catch (Exception ex)
         {
             token.ThrowIfCancellationRequested();
-            // Failures other than cancellation and timeouts are not rethrown here, so
-            // WriteOrForceValues completes normally after them.
             if (ex is TaskCanceledException or
                       (HttpRequestException { HttpRequestError: HttpRequestError.ConnectionError }))
                 throw new CommunicationTimeoutException();
+            throw;
         }
     }
     public async Task WriteValue(VariableValue newValue, CancellationToken token = default)
