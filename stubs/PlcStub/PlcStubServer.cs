@@ -159,9 +159,12 @@ public sealed class PlcStubServer(PlcStubSettings settings) : IAsyncDisposable
                 return ExecuteCommand((int?)named["command"] ?? 0);
             case "upload":
                 var data = Convert.FromBase64String((string?)args[1] ?? "");
+                var name = (string?)args[2] ?? "";
                 if (data.Length > settings.MaxFileSize)
                     return Status("Too big file size");
-                files[(string?)args[2] ?? ""] = data;
+                if (name.Length == 0)
+                    return Status("File access error");
+                files[name] = data;
                 return Status("Success");
             case "download":
                 return Status(files.TryGetValue((string?)args[1] ?? "", out var file) ? Convert.ToBase64String(file) : "File not exists");

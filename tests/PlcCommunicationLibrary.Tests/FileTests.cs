@@ -41,6 +41,7 @@ public class FileTests
         await Assert.ThrowsAsync<WrongInputDataException>(() => files.UploadFromData([new UploadData { Filename = "", Data = new byte[1] }], progress, default));
         await Assert.ThrowsAsync<FileNotExistsException>(() => files.DownloadFile("missing.txt", progress, default));
         await Assert.ThrowsAsync<TooBigSizeException>(() => files.UploadFromData([new UploadData { Filename = "big.bin", Data = new byte[9] }], progress, default));
+        await Assert.ThrowsAsync<FileLockedException>(() => files.UploadFromData([new UploadData { Filename = "folder/", Data = new byte[1] }], progress, default));
         await Assert.ThrowsAsync<IndexOutOfRangeException>(() => files.UploadFromData([], progress, default));
     }
 }
