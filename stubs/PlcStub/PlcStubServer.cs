@@ -32,8 +32,8 @@ public sealed class PlcStubServer(PlcStubSettings settings) : IAsyncDisposable
     /// <summary>The HTTP port in use (the one chosen when the settings give 0).</summary>
     public int Port { get; private set; }
     public int Winks { get; private set; }
-    public StubSymbols Symbols { get; private set; } = new();
-    public StubDebugger Debugger { get; } = new();
+    StubSymbols Symbols { get; set; } = new();
+    StubDebugger Debugger { get; } = new();
 
     public async Task StartAsync()
     {
@@ -235,19 +235,18 @@ public sealed class PlcStubServer(PlcStubSettings settings) : IAsyncDisposable
     /// </summary>
     JsonObject ExecuteCommand(int command)
     {
-        bool allowed = command switch
+        bool? allowed = command switch
         {
-            1 => true,
+            1 or 10 or 11 => true,
             2 => running,
             3 => running && !paused,
             4 => paused,
             5 => loaded,
-            10 or 11 => true,
-            _ => false
+            _ => null
         };
-        if (command is < 1 or > 5 and not (10 or 11))
+        if (allowed is null)
             return Status("Unknown or wrong parameter: command");
-        if (!allowed)
+        if (allowed == false)
             return Status("Execute command error return: 7");
 
         switch (command)
@@ -300,12 +299,8 @@ public sealed class PlcStubServer(PlcStubSettings settings) : IAsyncDisposable
     /// <summary>{"result":{"result":text, ...fields}}</summary>
     internal static JsonObject Status(string text, JsonObject? fields = null)
     {
-        var result = new JsonObject { ["result"] = text };
-        foreach (var (key, value) in fields?.ToList() ?? [])
-        {
-            fields!.Remove(key);
-            result[key] = value;
-        }
+        var result = fields ?? new JsonObject();
+        result["result"] = text;
         return Result(result);
     }
 
