@@ -42,7 +42,7 @@ internal class BasePLCCommunicationSession : IBasePLCCommunicationSession
     public SocketsHttpHandler? SocketsHttpHandler { get; init; }
     System.Threading.Tasks.Task? PingTimerTask;
     int PingTimeout = 10;
-    readonly CancellationTokenSource cancelPing = new();
+    CancellationTokenSource cancelPing = new();
     public long SessionId { get; set; }
     public string? ServerConnectionPoint { get; init; }
 
@@ -53,7 +53,7 @@ internal class BasePLCCommunicationSession : IBasePLCCommunicationSession
         BaseFileService = new BaseFilesService(this) ?? throw new ServiceCreateException("FileService");
         BaseSymbolRoot = new BaseSymbolRoot(this) ?? throw new ServiceCreateException("SymbolsIO");
         BaseDebug = new BaseDebugService(this) ?? throw new ServiceCreateException("DebugService");
-        if (port is < 1 or > 65534)
+        if (port is < 1 or > 65535)
         {
             throw new WrongInputDataException(Strings.PlcCommIpPortOutOfRangeExceptionMessage);
         }
@@ -74,7 +74,7 @@ internal class BasePLCCommunicationSession : IBasePLCCommunicationSession
     /// <summary>
     /// Ping server
     /// </summary>
-    async System.Threading.Tasks.Task PingerTask()
+    async System.Threading.Tasks.Task PingerTask(CancellationTokenSource cancelPing)
     {
         while (!cancelPing.IsCancellationRequested)
         {
@@ -253,10 +253,14 @@ internal class BasePLCCommunicationSession : IBasePLCCommunicationSession
             {
                 // Updated master access time to prevent logout
                 lastAccess = DateTime.UtcNow;
+                // Each login's pinger has its own token source: a logout or a failed ping cancels
+                // it for good, and a new login stops an earlier pinger.
+                cancelPing.Cancel();
+                cancelPing = new();
                 PingTimerTask = System.Threading.Tasks.Task.Factory.StartNew(async cancelPing =>
                 {
-                    await PingerTask();
-                }, System.Threading.Tasks.TaskCreationOptions.LongRunning);
+                    await PingerTask((CancellationTokenSource)cancelPing!);
+                }, cancelPing, CancellationToken.None, System.Threading.Tasks.TaskCreationOptions.LongRunning, TaskScheduler.Default);
             }
 
             return session ?? throw new WrongSessionException();

@@ -115,24 +115,25 @@ public sealed class PLCCommunicationLibrary : IPLCCommunicationLibrary
     public async Task<IScanPlcData> ScanPLCs(TimeSpan timeout, int scanport = 10102, CancellationToken cancel = default)
     {
 
-        // Sending uses its own client, so the probe goes out before the listening socket below is
-        // bound.
-        var udpClient = new UdpClient { EnableBroadcast = true };
-        var eventBytes = encoding.GetBytes("areanybodyhearme");
-        await udpClient.SendAsync(eventBytes, eventBytes.Length, ScanAddress, scanport);
-
         // Replies come back on scanport, the same port the probe was sent to.
-        var TheUdpServer = new UdpClient { EnableBroadcast = true };
+        using var TheUdpServer = new UdpClient { EnableBroadcast = true };
         // ReuseAddress has to be set before Bind, so that another listener already on scanport
         // does not make Bind fail.
         TheUdpServer.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
         TheUdpServer.ExclusiveAddressUse = false;
         TheUdpServer.Client.Bind(new IPEndPoint(IPAddress.Any, scanport));
 
+        // Sending uses its own client; the probe goes out only once the listening socket above is
+        // bound, so no early reply is lost.
+        using var udpClient = new UdpClient { EnableBroadcast = true };
+        var eventBytes = encoding.GetBytes("areanybodyhearme");
+        await udpClient.SendAsync(eventBytes, eventBytes.Length, ScanAddress, scanport);
+
         // The scan ends on whichever comes first, the caller's token or the timeout.
-        var linkedCts = CancellationTokenSource.CreateLinkedTokenSource(cancel, new CancellationTokenSource(timeout).Token);
-        // The Timeout result with an empty list is returned only when the loop exits without an
-        // exception.
+        using var timeoutCts = new CancellationTokenSource(timeout);
+        using var linkedCts = CancellationTokenSource.CreateLinkedTokenSource(cancel, timeoutCts.Token);
+        // The loop ends only by an exception, so this Timeout result with an empty list is never
+        // returned.
         var result = new Domain.ScanPLCsData
         {
             PLCs = Array.Empty<IScanInfo>(),
@@ -142,14 +143,23 @@ public sealed class PLCCommunicationLibrary : IPLCCommunicationLibrary
         var plcs = new List<ScanInfoOfOnePLC>();
         try
         {
-            while (!linkedCts.IsCancellationRequested)
+            // ReceiveAsync throws once the scan is cancelled or timed out, which ends the loop.
+            while (true)
             {
                 // Each datagram is decoded on its own as one JSON object describing one
                 // controller.
                 var receiveCt = await TheUdpServer.ReceiveAsync(linkedCts.Token);
-                // A reply that is not valid JSON throws JsonException. That exception is rethrown,
-                // and the replies gathered so far are dropped.
-                var one = JsonSerializer.Deserialize<ScanInfoOfOnePLC>(encoding.GetString(receiveCt.Buffer));
+                // A datagram that is not valid JSON (our own probe among them) is skipped, and the
+                // replies gathered so far are kept.
+                ScanInfoOfOnePLC? one;
+                try
+                {
+                    one = JsonSerializer.Deserialize<ScanInfoOfOnePLC>(encoding.GetString(receiveCt.Buffer));
+                }
+                catch (JsonException)
+                {
+                    continue;
+                }
                 // A literal "null" payload deserializes to null and is skipped.
                 plcs.AddRange(one == null ? [] : [one]);
             }

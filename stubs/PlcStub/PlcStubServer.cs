@@ -65,8 +65,8 @@ public sealed class PlcStubServer(PlcStubSettings settings) : IAsyncDisposable
     }
 
     /// <summary>
-    /// Answers each "areanybodyhearme" with this controller's description, sent to the prober's
-    /// address at the scan port after a short pause, as the library listens only after sending.
+    /// Answers each "areanybodyhearme" at once with this controller's description, sent to the
+    /// prober's address at the scan port.
     /// </summary>
     async Task AnswerProbes(UdpClient listener)
     {
@@ -78,7 +78,6 @@ public sealed class PlcStubServer(PlcStubSettings settings) : IAsyncDisposable
                 var probe = await listener.ReceiveAsync(stopping.Token);
                 if (Encoding.ASCII.GetString(probe.Buffer) != "areanybodyhearme")
                     continue;
-                await Task.Delay(200, stopping.Token);
                 JsonObject info;
                 lock (gate)
                     info = new JsonObject

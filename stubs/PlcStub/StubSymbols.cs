@@ -66,7 +66,8 @@ public sealed class StubSymbols
             new Symbol(5, "Text", "STRING(16)", Text, 16, Utf8Text("hello", 16)),
             new Symbol(6, "Motor", "MOTOR_T", Opaque, 6, null,
                        new Symbol(1, "Rpm", "REAL", Float, 4, BitConverter.GetBytes(1500f)),
-                       new Symbol(2, "Mode", "UINT", UInteger, 2, BitConverter.GetBytes((ushort)3)))
+                       new Symbol(2, "Mode", "UINT", UInteger, 2, BitConverter.GetBytes((ushort)3))),
+            new Symbol(7, "Log", "STRING(4096)", Text, 4096, Utf8Text("started", 4096))
         ]
     ];
 

@@ -79,6 +79,9 @@ public class ConnectionTests
     {
         await using var stub = await Controller.Start(new PlcStubSettings { ScanPort = 0, SessionTimeout = 1 });
         var session = await library.Login(stub);
+        // The same inner session logged in again after a logout keeps its pinger too.
+        await library.Logout(session, default);
+        session = await ((BasePLCCommunicationSession)session.BasePLCCommunicationSession).Login("admin", "admin", Controller.Device, default);
 
         await Task.Delay(2500);
 

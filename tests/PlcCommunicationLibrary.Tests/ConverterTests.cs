@@ -17,12 +17,12 @@ public class ConverterTests
     readonly BaseSymbolRoot remote = new(new BasePLCCommunicationSession(IPAddress.Loopback, 8383, TimeSpan.FromSeconds(1)));
     List<SymbolVariable> allVars = [];
 
-    static byte[] Symbol(ulong idOrPosition, ulong size, ulong nFields, TypeKind kind, string name, string typeName)
+    static byte[] Symbol(ulong idOrPosition, ulong size, ulong nFields, TypeKind kind, string name, string typeName, byte encoding = 1)
     {
         var nameBytes = Encoding.UTF8.GetBytes(name);
         var typeBytes = Encoding.UTF8.GetBytes(typeName);
         return [.. BitConverter.GetBytes(idOrPosition), .. BitConverter.GetBytes(7UL), .. BitConverter.GetBytes(size),
-                .. BitConverter.GetBytes(nFields), (byte)kind, 1,
+                .. BitConverter.GetBytes(nFields), (byte)kind, encoding,
                 .. BitConverter.GetBytes((ushort)nameBytes.Length), .. nameBytes,
                 .. BitConverter.GetBytes((ushort)typeBytes.Length), .. typeBytes];
     }
@@ -69,6 +69,18 @@ public class ConverterTests
                      fields.Select(x => (x.Name, x.TypeName, x.Kind, x.TypeLength, x.Position)));
         Assert.All(fields, x => Assert.Equal((15UL, motor, AreaKind.UserArea), (x.Id, x.Owner, x.Area)));
         Assert.Contains(fields[1], allVars);
+    }
+
+    [Fact]
+    public void StringVariablesTakeTheCodePageOfTheirEncoding()
+    {
+        Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+
+        var texts = CastleEvdeviaToVariblesAndFields.BlobToVariables(ref allVars, (byte)SymbolArea.AreaOutput, remote,
+            [.. Symbol(21, 8, 0, TypeKind.STRING, "Big5", "STRING", 100), .. Symbol(22, 8, 0, TypeKind.STRING, "Gb", "STRING", 103),
+             .. Symbol(23, 8, 0, TypeKind.STRING, "Greek", "STRING", 60), .. Symbol(24, 8, 0, TypeKind.STRING, "Hebrew", "STRING", 61)], default);
+
+        Assert.Equal([950, 936, 20423, 20424], texts.Cast<SymbolVariable>().Select(x => x.StringEncoding!.CodePage));
     }
 
     [Fact]

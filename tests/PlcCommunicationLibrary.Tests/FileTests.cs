@@ -26,6 +26,8 @@ public class FileTests
         Assert.Equal([0, 1, 2, 255], await files.DownloadFile("b.bin", progress, default));
         Assert.Equal([9, 8, 7], await files.DownloadFile(Path.GetFileName(path), progress, default));
         Assert.Equal(100, progress.Values.Last());
+        // The upload has let go of the file: it opens unshared.
+        new FileStream(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
         File.Delete(path);
     }
 

@@ -1,3 +1,4 @@
+using System.Globalization;
 using PlcCommunicationLibrary.Properties;
 using PlcCommunicationLibrary.Public;
 using PlcCommunicationLibrary.Public.Exceptions;
@@ -25,7 +26,8 @@ public class SymbolTests
 
         Assert.Equal([("PLC~Cycle", "UDINT", TypeKind.UINTEGER, 4UL, AreaKind.SystemArea), ("Counter", "INT", TypeKind.SINTEGER, 2UL, AreaKind.UserArea),
                       ("Speed", "REAL", TypeKind.FLOAT, 4UL, AreaKind.UserArea), ("Flag", "BOOL", TypeKind.BOOL, 1UL, AreaKind.UserArea),
-                      ("Text", "STRING(16)", TypeKind.STRING, 16UL, AreaKind.UserArea), ("Motor", "MOTOR_T", TypeKind.OPAQUE, 6UL, AreaKind.UserArea)],
+                      ("Text", "STRING(16)", TypeKind.STRING, 16UL, AreaKind.UserArea), ("Motor", "MOTOR_T", TypeKind.OPAQUE, 6UL, AreaKind.UserArea),
+                      ("Log", "STRING(4096)", TypeKind.STRING, 4096UL, AreaKind.UserArea)],
                      roots.Select(x => (x.Name, x.TypeName, x.Kind, x.TypeLength, x.Area)));
         Assert.Equal([("Rpm", "REAL", false), ("Mode", "UINT", false)], fields.Select(x => (x.Name, x.TypeName, x.HasFields)));
         Assert.True(roots[5].HasFields);
@@ -38,14 +40,19 @@ public class SymbolTests
         var symbols = (await library.Login(stub)).SymbolsIO;
         var roots = (await symbols.GetVariables()).ToList();
 
-        var values = ByName(await symbols.ReadValues([.. roots.Where(x => !x.HasFields), .. await roots[5].GetChildren()]));
+        // Log alone is larger than one request's read buffer.
+        var values = ByName(await symbols.ReadValues([.. roots.Where(x => !x.HasFields), .. await roots[5].GetChildren()],
+                                                     new CancellationTokenSource(Controller.Timeout).Token));
 
-        Assert.Equal(new Dictionary<string, string> { ["PLC~Cycle"] = "10", ["Counter"] = "42", ["Speed"] = "1.5", ["Flag"] = "true", ["Text"] = "hello", ["Rpm"] = "1500", ["Mode"] = "3" }, values);
+        Assert.Equal(new Dictionary<string, string> { ["PLC~Cycle"] = "10", ["Counter"] = "42", ["Speed"] = "1.5", ["Flag"] = "true", ["Text"] = "hello", ["Log"] = "started", ["Rpm"] = "1500", ["Mode"] = "3" }, values);
     }
 
     [Fact]
     public async Task WrittenValuesOfBothAreasReadBack()
     {
+        // Floats keep the dotted form when the number culture has a decimal comma and the UI one a dot.
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        CultureInfo.CurrentUICulture = new CultureInfo("en-US");
         await using var stub = await Controller.Start();
         var symbols = (await library.Login(stub)).SymbolsIO;
         var roots = (await symbols.GetVariables()).ToDictionary(x => x.Name);

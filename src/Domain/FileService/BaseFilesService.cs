@@ -45,7 +45,7 @@ internal class BaseFilesService(IBasePLCCommunicationSession _session) : IBaseFi
 
         try
         {
-            var fstream = new FileStream(filename,
+            using var fstream = new FileStream(filename,
                                          FileMode.Open,
                                          FileAccess.Read,
                                          FileShare.Read,
@@ -199,6 +199,7 @@ internal class BaseFilesService(IBasePLCCommunicationSession _session) : IBaseFi
             // and more than 100 files step by 0, so 100 is reported separately at the end.
             var StepsOfProgress = 100 / uploadContent.Count;
             var CurrentStepOfProgress = 0;
+            var progressLock = new Lock();
             progress.Report(0);
             // At most three uploads run at once.
             var options = new ParallelOptions { MaxDegreeOfParallelism = 3 };
@@ -254,9 +255,13 @@ internal class BaseFilesService(IBasePLCCommunicationSession _session) : IBaseFi
 
                                                 // Progress grows by one share after each confirmed
                                                 // upload, so the order of reports follows completion
-                                                // order, not collection order.
-                                                CurrentStepOfProgress += StepsOfProgress;
-                                                progress.Report(CurrentStepOfProgress);
+                                                // order, not collection order; the lock keeps
+                                                // the parallel uploads from losing a share.
+                                                lock (progressLock)
+                                                {
+                                                    CurrentStepOfProgress += StepsOfProgress;
+                                                    progress.Report(CurrentStepOfProgress);
+                                                }
                                             }
                                         });
             progress.Report(100);

@@ -20,8 +20,8 @@ internal sealed partial class BaseSymbolRoot
     }
     /// <summary>
     /// For normal reads, variables are packed in readList order into as many requests as needed to
-    /// keep each area's estimate within ReadBufferSize; a forced read sends one request with no
-    /// variable list.
+    /// keep each area's estimate within ReadBufferSize (a variable larger than that is sent alone);
+    /// a forced read sends one request with no variable list.
     /// </summary>
     internal async Task<IEnumerable<VariableValue>> ReadValuesOrForced(IEnumerable<IVariable> readList,
                                                                        bool askForced,
@@ -75,14 +75,15 @@ internal sealed partial class BaseSymbolRoot
                         {
                             lengthForRead0 += varId.Length + varpos.Length + (int)x.TypeLength;
                             // Breaking before currentVarPosition is advanced leaves this variable
-                            // for the next request.
-                            if (lengthForRead0 > ReadBufferSize) break;
+                            // for the next request; one that alone exceeds the estimate goes on
+                            // its own.
+                            if (lengthForRead0 > ReadBufferSize && blobIdAndPosArrayArea0.Count > 0) break;
                             blobIdAndPosArrayArea0.AddRange(varId.Concat(varpos));
                         }
                         else
                         {
                             lengthForRead1 += varId.Length + varpos.Length + (int)x.TypeLength;
-                            if (lengthForRead1 > ReadBufferSize) break;
+                            if (lengthForRead1 > ReadBufferSize && blobIdAndPosArrayArea1.Count > 0) break;
                             blobIdAndPosArrayArea1.AddRange(varId.Concat(varpos));
                         }
                         currentVarPosition++;

@@ -81,8 +81,8 @@ namespace PlcCommunicationLibrary.Domain.ServiceSymbols
             { RTTI_STRING_ENCODING.RTTI_STRING_IBM290, 20290 },
             { RTTI_STRING_ENCODING.RTTI_STRING_IBM297, 20297 },
             { RTTI_STRING_ENCODING.RTTI_STRING_IBM420, 20420 },
-            { RTTI_STRING_ENCODING.RTTI_STRING_IBM423, 20223 },
-            { RTTI_STRING_ENCODING.RTTI_STRING_IBM424, 20224 },
+            { RTTI_STRING_ENCODING.RTTI_STRING_IBM423, 20423 },
+            { RTTI_STRING_ENCODING.RTTI_STRING_IBM424, 20424 },
             { RTTI_STRING_ENCODING.RTTI_STRING_EBCDIC_KOREAN_EXTENDED, 20833 },
             { RTTI_STRING_ENCODING.RTTI_STRING_IBM_THAI, 20838 },
             { RTTI_STRING_ENCODING.RTTI_STRING_IBM871, 20871 },
@@ -121,10 +121,10 @@ namespace PlcCommunicationLibrary.Domain.ServiceSymbols
             { RTTI_STRING_ENCODING.RTTI_STRING_X_CP20269, 20269 },
             { RTTI_STRING_ENCODING.RTTI_STRING_KOI8_R, 20866 },
             { RTTI_STRING_ENCODING.RTTI_STRING_KOI8_U, 21866 },
-            { RTTI_STRING_ENCODING.RTTI_STRING_BIG5, 905 },
+            { RTTI_STRING_ENCODING.RTTI_STRING_BIG5, 950 },
             { RTTI_STRING_ENCODING.RTTI_STRING_EUC_CN, 51936 },
             { RTTI_STRING_ENCODING.RTTI_STRING_X_CP50227, 50227 },
-            { RTTI_STRING_ENCODING.RTTI_STRING_GB2312, 52936 },
+            { RTTI_STRING_ENCODING.RTTI_STRING_GB2312, 936 },
             { RTTI_STRING_ENCODING.RTTI_STRING_X_CP20936, 20936 },
             { RTTI_STRING_ENCODING.RTTI_STRING_GB_2312_HZ, 52936 },
             { RTTI_STRING_ENCODING.RTTI_STRING_GB_18030, 54936 },
@@ -471,7 +471,7 @@ namespace PlcCommunicationLibrary.Domain.ServiceSymbols
                 // The number is formatted in the current culture, and that culture's separator is
                 // then replaced with '.'. The result is therefore always text with a dot, the same
                 // form StringToBlob accepts back.
-                return stringize.Replace(System.Globalization.CultureInfo.CurrentUICulture.NumberFormat.CurrencyDecimalSeparator, ".");
+                return stringize.Replace(System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator, ".");
             }
 
             if (Kind == TypeKind.STRING)
@@ -536,7 +536,7 @@ namespace PlcCommunicationLibrary.Domain.ServiceSymbols
             {
                 // The reverse of the '.' substitution in BlobToString, so text in the form "1.5"
                 // parses under the current culture.
-                sourceString = sourceString.Replace(".", System.Globalization.CultureInfo.CurrentUICulture.NumberFormat.CurrencyDecimalSeparator);
+                sourceString = sourceString.Replace(".", System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator);
                 if (TypeLength == 4)
                 {
                     var value = float.Parse(sourceString);
