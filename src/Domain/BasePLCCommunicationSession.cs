@@ -179,7 +179,7 @@ internal class BasePLCCommunicationSession : IBasePLCCommunicationSession
         }
         catch (Exception ex)
         {
-            if (ex as HttpRequestException is HttpRequestException { HttpRequestError: HttpRequestError.ConnectionError })
+            if (ex is HttpRequestException { HttpRequestError: HttpRequestError.ConnectionError })
             {
                 throw new CommunicationTimeoutException();
             }
@@ -267,7 +267,7 @@ internal class BasePLCCommunicationSession : IBasePLCCommunicationSession
         }
         catch (Exception ex)
         {
-            if (ex as HttpRequestException is HttpRequestException { HttpRequestError: HttpRequestError.ConnectionError })
+            if (ex is HttpRequestException { HttpRequestError: HttpRequestError.ConnectionError })
             {
                 throw new CommunicationTimeoutException();
             }
@@ -312,7 +312,7 @@ internal class BasePLCCommunicationSession : IBasePLCCommunicationSession
         }
         catch (Exception ex)
         {
-            if (ex as HttpRequestException is HttpRequestException { HttpRequestError: HttpRequestError.ConnectionError })
+            if (ex is HttpRequestException { HttpRequestError: HttpRequestError.ConnectionError })
             {
                 throw new CommunicationTimeoutException();
             }
@@ -354,7 +354,7 @@ internal class BasePLCCommunicationSession : IBasePLCCommunicationSession
         }
         catch (Exception ex)
         {
-            if (ex as HttpRequestException is HttpRequestException { HttpRequestError: HttpRequestError.ConnectionError })
+            if (ex is HttpRequestException { HttpRequestError: HttpRequestError.ConnectionError })
             {
                 throw new CommunicationTimeoutException();
             }
@@ -394,8 +394,8 @@ internal class BasePLCCommunicationSession : IBasePLCCommunicationSession
             {
                 throw;
             }
-            if (ex as TaskCanceledException is TaskCanceledException ||
-                (ex as HttpRequestException is HttpRequestException { HttpRequestError: HttpRequestError.ConnectionError }))
+            if (ex is TaskCanceledException ||
+                (ex is HttpRequestException { HttpRequestError: HttpRequestError.ConnectionError }))
             {
                 throw new CommunicationTimeoutException();
             }
@@ -436,7 +436,7 @@ internal class BasePLCCommunicationSession : IBasePLCCommunicationSession
         }
         catch (Exception ex)
         {
-            if (ex as OperationCanceledException is OperationCanceledException)
+            if (ex is OperationCanceledException)
             {
                 throw new CommunicationTimeoutException();
             }
@@ -507,7 +507,7 @@ internal class BasePLCCommunicationSession : IBasePLCCommunicationSession
         }
         catch (Exception ex)
         {
-            if (ex as OperationCanceledException is OperationCanceledException)
+            if (ex is OperationCanceledException)
             {
                 throw new CommunicationTimeoutException();
             }
@@ -545,7 +545,7 @@ internal class BasePLCCommunicationSession : IBasePLCCommunicationSession
         }
         catch (Exception ex)
         {
-            if (ex as OperationCanceledException is OperationCanceledException)
+            if (ex is OperationCanceledException)
             {
                 throw new CommunicationTimeoutException();
             }
@@ -580,7 +580,7 @@ internal class BasePLCCommunicationSession : IBasePLCCommunicationSession
         }
         catch (Exception ex)
         {
-            if (ex as OperationCanceledException is OperationCanceledException)
+            if (ex is OperationCanceledException)
             {
                 throw new CommunicationTimeoutException();
             }
@@ -649,7 +649,7 @@ internal class BasePLCCommunicationSession : IBasePLCCommunicationSession
         }
         catch (Exception ex)
         {
-            if (ex as OperationCanceledException is OperationCanceledException)
+            if (ex is OperationCanceledException)
             {
                 throw new CommunicationTimeoutException();
             }
@@ -717,7 +717,7 @@ internal class BasePLCCommunicationSession : IBasePLCCommunicationSession
         }
         catch (Exception ex)
         {
-            if (ex as HttpRequestException is HttpRequestException { HttpRequestError: HttpRequestError.ConnectionError })
+            if (ex is HttpRequestException { HttpRequestError: HttpRequestError.ConnectionError })
             {
                 throw new CommunicationTimeoutException();
             }

@@ -51,7 +51,7 @@ internal class BaseFilesService(IBasePLCCommunicationSession _session) : IBaseFi
                                          FileShare.Read,
                                          bufferSize: 4096,
                                          useAsync: true);
-            var FileSize = (UInt64) fstream.Length;
+            var FileSize = fstream.Length;
             // Base64 grows data to 4*ceil(n/3) bytes, and the encoding below works in place. A
             // buffer of 8 times the file size leaves room; for example, 3000 bytes encode to 4000.
             var fileLoadBuffer = new byte[fstream.Length * 8];

@@ -156,7 +156,7 @@ internal sealed class BaseHotReloadService(IBasePLCCommunicationSession _session
                     return new ApplicationAndRuntimeState
                            {
                                State = (ApplicationState) (callResult?.result?.State ?? 0),
-                               ReasonOfRestart = (RestartReason) (int) (callResult?.result?.LastRebootStatus ?? 0),
+                               ReasonOfRestart = (RestartReason) (callResult?.result?.LastRebootStatus ?? 0),
                                isForcedToRun = (callResult?.result?.AutorunStatus ?? 0) == 1,
                                LastDebugState = (uint) (callResult?.result?.LastDebugStatus ?? 0),
                                LastError = (ushort) (callResult?.result?.LastError ?? 0),

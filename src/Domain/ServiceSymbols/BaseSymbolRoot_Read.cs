@@ -95,21 +95,21 @@ internal sealed partial class BaseSymbolRoot
                 // of the input. Example: 16 bytes of ids and positions encode to 24 characters.
                 byte[] BufferForId = new byte[blobIdAndPosArrayArea0.Count() * 8];
                 byte[] BufferForIdF = new byte[blobIdAndPosArrayArea1.Count() * 8];
-                uint bufferLength = (uint)blobIdAndPosArrayArea0.Count();
+                int bufferLength = blobIdAndPosArrayArea0.Count();
                 if (bufferLength > 0)
                 {
                     blobIdAndPosArrayArea0.ToArray().CopyTo(BufferForId, 0);
                     // Encodes the first bufferLength bytes in place; written is the Base64 length
                     // that is then sent as text.
-                    Base64.EncodeToUtf8InPlace(BufferForId.AsSpan(), (int)bufferLength, out int written);
+                    Base64.EncodeToUtf8InPlace(BufferForId.AsSpan(), bufferLength, out int written);
                     ReadArgs[JsonHttpContentMaker.RootName.args.ToString()]["buffer[0]"] =
                         System.Text.Encoding.UTF8.GetString(BufferForId, 0, written);
                 }
-                bufferLength = (uint)blobIdAndPosArrayArea1.Count();
+                bufferLength = blobIdAndPosArrayArea1.Count();
                 if (bufferLength > 0)
                 {
                     blobIdAndPosArrayArea1.ToArray().CopyTo(BufferForIdF, 0);
-                    Base64.EncodeToUtf8InPlace(BufferForIdF.AsSpan(), (int)bufferLength, out int written);
+                    Base64.EncodeToUtf8InPlace(BufferForIdF.AsSpan(), bufferLength, out int written);
                     ReadArgs[JsonHttpContentMaker.RootName.args.ToString()]["buffer[1]"] =
                         System.Text.Encoding.UTF8.GetString(BufferForIdF, 0, written);
                 }

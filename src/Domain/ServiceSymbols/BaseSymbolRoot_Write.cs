@@ -63,9 +63,9 @@ internal sealed partial class BaseSymbolRoot
                 // Sized at 8 times the payload to leave room for Base64 growth in place. Example:
                 // 3 values of 2 bytes give 24 + 6 = 30 bytes, which encode to 40 characters.
                 byte[] Buffer = new byte[BufferOfIDPLUSpositionsPLUSBufferToWrite.Count() * 8];
-                uint bufferLength = (uint)BufferOfIDPLUSpositionsPLUSBufferToWrite.Count();
+                int bufferLength = BufferOfIDPLUSpositionsPLUSBufferToWrite.Count();
                 BufferOfIDPLUSpositionsPLUSBufferToWrite.ToArray().CopyTo(Buffer, 0);
-                Base64.EncodeToUtf8InPlace(Buffer.AsSpan(), (int)bufferLength, out int written);
+                Base64.EncodeToUtf8InPlace(Buffer.AsSpan(), bufferLength, out int written);
                 var argNameNormalizer = string.Format("buffer[{0}]", AreaID);
                 var askCountInsideArgs = string.Format("askCount[{0}]", AreaID);
                 WriteArgs[JsonHttpContentMaker.RootName.args.ToString()][argNameNormalizer] =

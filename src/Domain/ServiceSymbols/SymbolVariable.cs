@@ -436,9 +436,9 @@ namespace PlcCommunicationLibrary.Domain.ServiceSymbols
                 return TypeLength switch
                 {
                     1 => ((sbyte)Blob[ByteOffset - (int)TypeLength]).ToString(),
-                    2 => ((short)BitConverter.ToInt16(Blob, ByteOffset - (int)TypeLength)).ToString(),
-                    4 => ((int)BitConverter.ToInt32(Blob, ByteOffset - (int)TypeLength)).ToString(),
-                    8 => ((long)BitConverter.ToInt64(Blob, ByteOffset - (int)TypeLength)).ToString(),
+                    2 => BitConverter.ToInt16(Blob, ByteOffset - (int)TypeLength).ToString(),
+                    4 => BitConverter.ToInt32(Blob, ByteOffset - (int)TypeLength).ToString(),
+                    8 => BitConverter.ToInt64(Blob, ByteOffset - (int)TypeLength).ToString(),
                     _ => throw new InvalidTranslationException("Unknown type"),
                 };
             }
