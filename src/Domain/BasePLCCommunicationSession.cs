@@ -224,9 +224,6 @@ internal class BasePLCCommunicationSession : IBasePLCCommunicationSession
             Task<HttpResponseMessage>? post = TheHttpClient?.PostAsync(ServerConnectionPoint, args, cancellation) ?? throw new WrongSessionException();
             using HttpResponseMessage response = await post;
 
-            var arry = await response.Content.ReadAsByteArrayAsync(cancellation);
-            var str = System.Text.Encoding.UTF8.GetString(arry);
-
             var result = await response.Content.ReadFromJsonAsync<InternalLoginResult>(cancellation);
             switch (result?.Error?.Code)
             {
@@ -300,15 +297,13 @@ internal class BasePLCCommunicationSession : IBasePLCCommunicationSession
                 throw new WrongSessionException();
             }
 
-            var resultbool = status switch
+            return status switch
             {
                 "Yes" => true,
                 "No" => false,
                 "Unknown Error" => false,
                 _ => throw new WrongSessionException(),
             };
-
-            return resultbool;
         }
         catch (Exception ex)
         {
@@ -342,15 +337,13 @@ internal class BasePLCCommunicationSession : IBasePLCCommunicationSession
             CallResult? result = await response.Content.ReadFromJsonAsync<CallResult>(cancellation);
 
             string status = result?.result?.result ?? "nothing";
-            var resultbool = status switch
+            return status switch
             {
                 "Yes" => true,
                 "No" => false,
                 "nothing" => false,
                 _ => throw new WrongSessionException(),
             };
-
-            return resultbool;
         }
         catch (Exception ex)
         {

@@ -159,7 +159,7 @@ internal class BaseFilesService(IBasePLCCommunicationSession _session) : IBaseFi
                         throw new FileNotExistsException(filename);
                     }
 
-                    return await Task.FromResult(Convert.FromBase64String(upload_status));
+                    return Convert.FromBase64String(upload_status);
                 }
 
                 throw new WrongSessionException();

@@ -88,10 +88,6 @@ namespace PlcCommunicationLibrary.Domain.ServiceSymbols
                 if (resultPost == null) throw new InvalidTranslationException(Strings.PLCCommGotEmptySymbolsMessage);
                 using var response = await resultPost;
 
-                // The body is read once in full before the JSON parse below, so the parse reads
-                // from a buffered body.
-                _ = await response.Content.ReadAsByteArrayAsync(token);
-
                 var GotResponseSymbolsOrError =
                  (await response.Content.ReadFromJsonAsync<CallResult>(token));
                 // A missing result string also makes the StartsWith test come out null, which is

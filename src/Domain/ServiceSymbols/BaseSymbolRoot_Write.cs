@@ -92,9 +92,6 @@ internal sealed partial class BaseSymbolRoot
             if (resultPost == null) throw new InvalidTranslationException(Strings.PLCCommGotEmptySymbolsMessage);
             using var response = await resultPost;
 
-            var bytesOfContent = await response.Content.ReadAsByteArrayAsync(token);
-            _ = System.Text.Encoding.UTF8.GetString(bytesOfContent);
-
             var GotResponseSymbolsOrError = await response.Content.ReadFromJsonAsync<CallResult>(token);
             if (GotResponseSymbolsOrError?.result?.result == ErrorReturnNoSymbols ||
                 GotResponseSymbolsOrError?.result?.result?.

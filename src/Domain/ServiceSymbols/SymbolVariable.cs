@@ -506,7 +506,7 @@ namespace PlcCommunicationLibrary.Domain.ServiceSymbols
 
             if (Kind == TypeKind.SINTEGER)
             {
-                byte[] ByteVal = TypeLength switch
+                return TypeLength switch
                 {
                     1 => new byte[] { (byte)sbyte.Parse(sourceString) },
                     2 => BitConverter.GetBytes(short.Parse(sourceString)),
@@ -514,13 +514,11 @@ namespace PlcCommunicationLibrary.Domain.ServiceSymbols
                     8 => BitConverter.GetBytes(long.Parse(sourceString)),
                     _ => throw new InvalidCastException()
                 };
-
-                return ByteVal;
             }
 
             if (Kind == TypeKind.UINTEGER)
             {
-                byte[] ByteVal = TypeLength switch
+                return TypeLength switch
                 {
                     1 => new byte[] { byte.Parse(sourceString) },
                     2 => BitConverter.GetBytes(ushort.Parse(sourceString)),
@@ -528,8 +526,6 @@ namespace PlcCommunicationLibrary.Domain.ServiceSymbols
                     8 => BitConverter.GetBytes(ulong.Parse(sourceString)),
                     _ => throw new InvalidCastException(),
                 };
-
-                return ByteVal;
             }
 
             if (Kind == TypeKind.FLOAT)
@@ -593,9 +589,8 @@ namespace PlcCommunicationLibrary.Domain.ServiceSymbols
             // null result is stored as an empty list, so an empty answer is not requested again.
             if (SubFields is null)
             {
-                var children = await (RemoteService ?? throw new Exception("Undefined remote service")).ExtractFieldsInformation(this, token)
+                SubFields = await (RemoteService ?? throw new Exception("Undefined remote service")).ExtractFieldsInformation(this, token)
                     ?? Enumerable.Empty<IVariable>().ToList().AsReadOnly();
-                SubFields = children;
             }
 
             // A new read-only copy is returned on each call, so callers cannot change the cached
