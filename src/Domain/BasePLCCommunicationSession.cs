@@ -619,8 +619,8 @@ internal class BasePLCCommunicationSession : IBasePLCCommunicationSession
             if (result?.result?.result?.StartsWith("Execute command error return: ") == true)
             {
                 var str = result?.result?.result?["Execute command error return: ".Length..];
-                int value_o = Convert.ToInt32(str);
-                throw new ExecuteCommandException($"Exec error{value_o}");
+                int errorCode = Convert.ToInt32(str);
+                throw new ExecuteCommandException($"Exec error{errorCode}");
             }
             string status = result?.result?.result ?? "nothing";
             if (status == "Success")

@@ -148,13 +148,13 @@ public sealed class PLCCommunicationLibrary : IPLCCommunicationLibrary
             {
                 // Each datagram is decoded on its own as one JSON object describing one
                 // controller.
-                var receiveCt = await TheUdpServer.ReceiveAsync(linkedCts.Token);
+                var received = await TheUdpServer.ReceiveAsync(linkedCts.Token);
                 // A datagram that is not valid JSON (our own probe among them) is skipped, and the
                 // replies gathered so far are kept.
                 ScanInfoOfOnePLC? one;
                 try
                 {
-                    one = JsonSerializer.Deserialize<ScanInfoOfOnePLC>(encoding.GetString(receiveCt.Buffer));
+                    one = JsonSerializer.Deserialize<ScanInfoOfOnePLC>(encoding.GetString(received.Buffer));
                 }
                 catch (JsonException)
                 {

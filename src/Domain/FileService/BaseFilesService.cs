@@ -137,29 +137,29 @@ internal class BaseFilesService(IBasePLCCommunicationSession _session) : IBaseFi
 
         try
         {
-            var asyncFileUploadedData = Session.TheHttpClient.PostAsync(Session.ServerConnectionPoint,
+            var asyncFileDownloadedData = Session.TheHttpClient.PostAsync(Session.ServerConnectionPoint,
                                                                         (Session as BasePLCCommunicationSession)?.MakeContentWithArray("download",
                                                                                                                                        [
                                                                                                                                            Session.SessionId,
                                                                                                                                            filename
                                                                                                                                        ]),
                                                                         cancellation) ?? throw new WrongSessionException();
-            using (var response = await asyncFileUploadedData)
+            using (var response = await asyncFileDownloadedData)
             {
                 var callResult = await response.Content.ReadFromJsonAsync<CallResult?>(cancellation);
-                var upload_status = callResult?.result?.result ?? "nothing";
+                var download_status = callResult?.result?.result ?? "nothing";
 
                 // Any reply except "nothing" and "File not exists" is taken as Base64 file
                 // content. Text that is not valid Base64 makes FromBase64String throw
                 // FormatException.
-                if (upload_status != "nothing")
+                if (download_status != "nothing")
                 {
-                    if (upload_status == "File not exists")
+                    if (download_status == "File not exists")
                     {
                         throw new FileNotExistsException(filename);
                     }
 
-                    return Convert.FromBase64String(upload_status);
+                    return Convert.FromBase64String(download_status);
                 }
 
                 throw new WrongSessionException();

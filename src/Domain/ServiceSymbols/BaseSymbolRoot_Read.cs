@@ -203,21 +203,21 @@ internal sealed partial class BaseSymbolRoot
                     result = await CastleEvdeviaToVariblesAndFields.
                       BlobToValues(m_allVars, readList, bufferToConvertNonOptimized, token);
                 }
-                var base64EncodedBytesNull1 = Convert.FromBase64String(GotResponseSymbolsOrError?.result?.
+                var bufferToConvertArea1 = Convert.FromBase64String(GotResponseSymbolsOrError?.result?.
                                                                binary_1 ?? string.Empty);
-                if (base64EncodedBytesNull1.Length > 0)
+                if (bufferToConvertArea1.Length > 0)
                 {
                     // result starts as an empty sequence, so this null branch is reached only if
                     // BlobToValues returned null for area 0.
                     if (result == null)
                     {
                         result = await CastleEvdeviaToVariblesAndFields.
-                            BlobToValues(m_allVars, readList, base64EncodedBytesNull1, token);
+                            BlobToValues(m_allVars, readList, bufferToConvertArea1, token);
                     }
                     else
                     {
                         result = result.Concat(await CastleEvdeviaToVariblesAndFields.
-                             BlobToValues(m_allVars, readList, base64EncodedBytesNull1, token));
+                             BlobToValues(m_allVars, readList, bufferToConvertArea1, token));
                     }
                 }
             }

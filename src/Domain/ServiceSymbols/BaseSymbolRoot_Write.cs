@@ -66,9 +66,9 @@ internal sealed partial class BaseSymbolRoot
                 int bufferLength = BufferOfIDPLUSpositionsPLUSBufferToWrite.Count();
                 BufferOfIDPLUSpositionsPLUSBufferToWrite.ToArray().CopyTo(Buffer, 0);
                 Base64.EncodeToUtf8InPlace(Buffer.AsSpan(), bufferLength, out int written);
-                var argNameNormalizer = string.Format("buffer[{0}]", AreaID);
+                var bufferArgName = string.Format("buffer[{0}]", AreaID);
                 var askCountInsideArgs = string.Format("askCount[{0}]", AreaID);
-                WriteArgs[JsonHttpContentMaker.RootName.args.ToString()][argNameNormalizer] =
+                WriteArgs[JsonHttpContentMaker.RootName.args.ToString()][bufferArgName] =
                     System.Text.Encoding.UTF8.GetString(Buffer, 0, written);
                 // The count is the number of Id/Position pairs in this area's buffer.
                 WriteArgs[JsonHttpContentMaker.RootName.args.ToString()][askCountInsideArgs] =

@@ -16,43 +16,43 @@ internal sealed class SymbolsService(PlcCommunicationSession _session) : ISymbol
 
     public async Task<IEnumerable<IVariable>> GetVariables(CancellationToken token = default)
     {
-        var closure = Session?.BasePLCCommunicationSession
+        var baseSession = Session?.BasePLCCommunicationSession
             ?? throw new WrongSessionException();
-        return await closure.BaseSymbolRoot.GetVariables(token);
+        return await baseSession.BaseSymbolRoot.GetVariables(token);
     }
 
     public Task<IEnumerable<VariableValue>> ReadValues(IEnumerable<IVariable> readList, CancellationToken token = default)
     {
-        var closure = Session?.BasePLCCommunicationSession
+        var baseSession = Session?.BasePLCCommunicationSession
             ?? throw new WrongSessionException();
-        return closure.BaseSymbolRoot.ReadValues(readList, token);
+        return baseSession.BaseSymbolRoot.ReadValues(readList, token);
     }
 
     public Task WriteValue(VariableValue newValue, CancellationToken token = default)
     {
-        var closure = Session?.BasePLCCommunicationSession
+        var baseSession = Session?.BasePLCCommunicationSession
             ?? throw new WrongSessionException();
-        return closure.BaseSymbolRoot.WriteValue(newValue, token);
+        return baseSession.BaseSymbolRoot.WriteValue(newValue, token);
     }
 
     public async Task WriteValues(IEnumerable<VariableValue> newValues, CancellationToken token = default)
     {
-        var closure = Session?.BasePLCCommunicationSession
+        var baseSession = Session?.BasePLCCommunicationSession
             ?? throw new WrongSessionException();
-        await closure.BaseSymbolRoot.WriteValues(newValues, token);
+        await baseSession.BaseSymbolRoot.WriteValues(newValues, token);
     }
 
     public async Task SetForceList(IEnumerable<VariableValue> ForcingValues, CancellationToken token = default)
     {
-        var closure = Session?.BasePLCCommunicationSession
+        var baseSession = Session?.BasePLCCommunicationSession
             ?? throw new WrongSessionException();
-        await closure.BaseSymbolRoot.SetForceList(ForcingValues, token);
+        await baseSession.BaseSymbolRoot.SetForceList(ForcingValues, token);
     }
 
     public Task<IEnumerable<VariableValue>> GetForceList(IEnumerable<IVariable> allRootVars, CancellationToken token = default)
     {
-        var closure = Session?.BasePLCCommunicationSession
+        var baseSession = Session?.BasePLCCommunicationSession
             ?? throw new WrongSessionException();
-        return closure.BaseSymbolRoot.GetForceList(allRootVars, token);
+        return baseSession.BaseSymbolRoot.GetForceList(allRootVars, token);
     }
 }
