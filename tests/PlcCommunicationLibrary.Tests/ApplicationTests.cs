@@ -6,7 +6,7 @@ using Xunit;
 
 namespace PlcCommunicationLibrary.Tests;
 
-/// <summary>Jobs 5–10: run and stop, autorun, options, application information, hot reload and state.</summary>
+/// <summary>Run and stop, autorun, options, application information, hot reload and state.</summary>
 public class ApplicationTests
 {
     readonly PLCCommunicationLibrary library = new();

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace PlcCommunicationLibrary.Tests;
 
-/// <summary>Jobs 1–4: find, check, blink a controller, open and close a session.</summary>
+/// <summary>Find, check, blink a controller, open and close a session.</summary>
 public class ConnectionTests
 {
     readonly PLCCommunicationLibrary library = new();

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace PlcCommunicationLibrary.Tests;
 
-/// <summary>Jobs 16–19: the debug session, breakpoints, stepping and debug variables.</summary>
+/// <summary>The debug session, breakpoints, stepping and debug variables.</summary>
 public class DebugTests
 {
     readonly PLCCommunicationLibrary library = new();

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace PlcCommunicationLibrary.Tests;
 
-/// <summary>Job 11: files moved to and from the controller.</summary>
+/// <summary>Files moved to and from the controller.</summary>
 public class FileTests
 {
     readonly PLCCommunicationLibrary library = new();

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace PlcCommunicationLibrary.Tests;
 
-/// <summary>Jobs 12–15: browse, read, write and force variables through the session's SymbolsIO.</summary>
+/// <summary>Browse, read, write and force variables through the session's SymbolsIO.</summary>
 public class SymbolTests
 {
     readonly PLCCommunicationLibrary library = new();
