@@ -24,15 +24,13 @@ public sealed class PlcStubServer(PlcStubSettings settings) : IAsyncDisposable
     bool paused;
     bool loaded = true;
     bool autorun;
-    int rebootReason = 1;
-    readonly List<string> events = [];
     readonly Dictionary<string, string> options = new() { ["cycletime"] = "10", ["watchdog"] = "100" };
     readonly Dictionary<string, byte[]> files = [];
 
     /// <summary>The HTTP port in use (the one chosen when the settings give 0).</summary>
     public int Port { get; private set; }
     public int Winks { get; private set; }
-    StubSymbols Symbols { get; set; } = new();
+    StubSymbols Symbols { get; } = new();
     StubDebugger Debugger { get; } = new();
 
     public async Task StartAsync()
@@ -213,20 +211,14 @@ public sealed class PlcStubServer(PlcStubSettings settings) : IAsyncDisposable
 
     JsonObject SetOption(string option, string value)
     {
-        if (option == "autorun")
-            autorun = value == "1";
-        else if (options.ContainsKey(option))
-            options[option] = value;
-        else
+        if (!options.ContainsKey(option))
             return Status($"Unknown option: {option}");
+        options[option] = value;
         return Status("Success");
     }
 
     JsonObject GetOption(string option)
-    {
-        var value = option == "autorun" ? (autorun ? "1" : "0") : options.GetValueOrDefault(option);
-        return value is null ? Status($"Unknown option: {option}") : Status("Success", new JsonObject { ["value"] = value });
-    }
+        => options.TryGetValue(option, out var value) ? Status("Success", new JsonObject { ["value"] = value }) : Status($"Unknown option: {option}");
 
     /// <summary>
     /// Commands 1–5 change the application's state where it allows them, else answer WrongState
@@ -251,10 +243,8 @@ public sealed class PlcStubServer(PlcStubSettings settings) : IAsyncDisposable
         switch (command)
         {
             case 1:
-                Symbols = new StubSymbols();
                 loaded = running = true;
                 paused = false;
-                rebootReason = 10;
                 break;
             case 2:
                 running = paused = false;
@@ -270,10 +260,10 @@ public sealed class PlcStubServer(PlcStubSettings settings) : IAsyncDisposable
                 {
                     ["State"] = paused ? 4 : running ? 3 : 1,
                     ["AutorunStatus"] = autorun ? 1 : 0,
-                    ["LastRebootStatus"] = rebootReason,
+                    ["LastRebootStatus"] = 0,
                     ["LastError"] = 0,
                     ["LastDebugStatus"] = (int)Debugger.Status,
-                    ["event"] = new JsonArray(events.Select(x => (JsonNode?)x).ToArray())
+                    ["event"] = new JsonArray()
                 });
             case 11:
                 return Status("Success", new JsonObject
@@ -289,7 +279,6 @@ public sealed class PlcStubServer(PlcStubSettings settings) : IAsyncDisposable
                     ["TargetID"] = settings.TargetID
                 });
         }
-        events.Add($"command {command}");
         return Status("Success");
     }
 
